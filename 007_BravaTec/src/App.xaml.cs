@@ -1,0 +1,10 @@
+namespace BravaTec
+{
+    /// <summary>
+    /// Interaction logic for App.xaml
+    /// </summary>
+    public partial class App : System.Windows.Application
+    {
+        
+    }
+}
