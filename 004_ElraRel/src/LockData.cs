@@ -132,6 +132,16 @@ namespace ElraRel
                 mustUpdateSecurity = true;
             }
 
+            // Mono cannot map the account of the access rules: the mutex is created without them.
+            if (mustCreate && Type.GetType("Mono.Runtime") != null)
+            {
+                mutex = new Mutex(true, MUTEXNAME, out createdNew);
+                isNew = createdNew;
+                if (createdNew)
+                    mutex.ReleaseMutex();
+                return true;
+            }
+
             // If the mutex does not exist, create it.
             if (mustCreate)
             {

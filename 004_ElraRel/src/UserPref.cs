@@ -1,7 +1,7 @@
 using System;
 using Microsoft.Win32;
 
-namespace MibeTro {
+namespace ElraRel {
     /// <summary>
     /// This class is a wrapper.<br/>
     /// It wrap the Microsoft registry manipulation classes wich are generalist (sub folder, values).<br/>
@@ -9,7 +9,7 @@ namespace MibeTro {
     /// It store dynamic contextual preferences data.<br/>
     /// 
     /// </summary>
-    class UserPref {
+    public class UserPref {
 
         const string containerHKCU = "Software\\";
         const string containerHKLM = "SYSTEM\\CurrentControlSet\\Control\\";

@@ -6,12 +6,17 @@ using System.Windows;
 using System.Diagnostics;
 
 
-namespace MibeTro {
+namespace ElraRel {
     /// <summary>
     /// Class dealing with Image utilities for WPF developpment
     /// in a .Net application.
     /// </summary>
-    class DorleVik{
+    public class DorleVik{
+
+        /// <summary>
+        /// Assembly whose embedded images/ folder is used by the pack URI.
+        /// </summary>
+        public static string mainNamespace = "MibeTro";
 
 
         /// <summary>
@@ -41,7 +46,7 @@ namespace MibeTro {
 
             // The embedded resource image is always built first, so it is returned whenever no
             // local file exists.
-            Uri resourceUri = new Uri("/MibeTro;component/images/" + imagename, UriKind.Relative);
+            Uri resourceUri = new Uri("/" + mainNamespace + ";component/images/" + imagename, UriKind.Relative);
             img.Source = new BitmapImage(resourceUri);
 
 
