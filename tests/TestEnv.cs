@@ -27,6 +27,17 @@ namespace Tests
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
         }
 
+        /// <summary>
+        /// Gives the shared-memory blocks a fresh event folder, so that listeners left by earlier
+        /// tests in this process hear none of the next test's commands.
+        /// </summary>
+        public static void NewShareMemoryFolder()
+        {
+            ObdeDex.OtoCopyContext.getDirectoryShareMemory();
+            typeof(ObdeDex.OtoCopyContext).GetField("_DirectoryShareMemory", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+                .SetValue(null, NewDir("sharememory"));
+        }
+
         public static string NewDir(string name)
         {
             string dir = Path.Combine(Root, name + "-" + Guid.NewGuid().ToString("N").Substring(0, 8));

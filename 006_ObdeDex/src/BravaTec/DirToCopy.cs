@@ -219,7 +219,7 @@ namespace BravaTec
 
                fileRemoveableDrive = findPath();
                 if (fileRemoveableDrive != null )
-                    File.Delete(fileRemoveableDrive);
+                    File.Delete(fileRemoveableDrive + @"\" + _configuration.id);
 
                 result = true;
 

@@ -206,15 +206,15 @@ namespace ObdeDex
                 while (reader.reader.Read())
                 {
                     ConfigurationV1 configuration = new ConfigurationV1();
-                    configuration.id = (String)reader.reader["id"];
-                    configuration.name = (String)reader.reader["name"];
-                    configuration.folder_to_copy = (String)reader.reader["folder_to_copy"];
+                    configuration.id = SqliteDB.unFormatData((String)reader.reader["id"]);
+                    configuration.name = SqliteDB.unFormatData((String)reader.reader["name"]);
+                    configuration.folder_to_copy = SqliteDB.unFormatData((String)reader.reader["folder_to_copy"]);
 
                   
-                    configuration.folder_to_save = (String)reader.reader["folder_to_save"];
-                    configuration.extensions_to_save = (String)reader.reader["extensions_to_save"];
-                    configuration.extensions_to_ignore = (String)reader.reader["extensions_to_ignore"];
-                    configuration.volume_name = (String)reader.reader["volume_name"];
+                    configuration.folder_to_save = SqliteDB.unFormatData((String)reader.reader["folder_to_save"]);
+                    configuration.extensions_to_save = SqliteDB.unFormatData((String)reader.reader["extensions_to_save"]);
+                    configuration.extensions_to_ignore = SqliteDB.unFormatData((String)reader.reader["extensions_to_ignore"]);
+                    configuration.volume_name = SqliteDB.unFormatData((String)reader.reader["volume_name"]);
                     // Convert is used because SQLite may return integer columns as long.
                     configuration.max_size = (Int32)Convert.ToInt32(reader.reader["max_size"]);
                     configuration.status = (Int32)Convert.ToInt32(reader.reader["status"]);

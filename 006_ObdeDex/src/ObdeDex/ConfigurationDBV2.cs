@@ -341,13 +341,13 @@ namespace ObdeDex
 				while (sqlite_datareader.Read())
 				{
 					ConfigurationV2 c = new ConfigurationV2();
-					c.id = (string)sqlite_datareader["id"];
-					c.name = (string)sqlite_datareader["name"];
-					c.folder_to_copy = (string)sqlite_datareader["folder_to_copy"];
-					c.folder_to_save = (string)sqlite_datareader["folder_to_save"];
-					c.extensions_to_save = (string)sqlite_datareader["extensions_to_save"];
-					c.extensions_to_ignore = (string)sqlite_datareader["extensions_to_ignore"];
-					c.volume_name = (string)sqlite_datareader["volume_name"];
+					c.id = SqliteDB.unFormatData((string)sqlite_datareader["id"]);
+					c.name = SqliteDB.unFormatData((string)sqlite_datareader["name"]);
+					c.folder_to_copy = SqliteDB.unFormatData((string)sqlite_datareader["folder_to_copy"]);
+					c.folder_to_save = SqliteDB.unFormatData((string)sqlite_datareader["folder_to_save"]);
+					c.extensions_to_save = SqliteDB.unFormatData((string)sqlite_datareader["extensions_to_save"]);
+					c.extensions_to_ignore = SqliteDB.unFormatData((string)sqlite_datareader["extensions_to_ignore"]);
+					c.volume_name = SqliteDB.unFormatData((string)sqlite_datareader["volume_name"]);
 					c.max_size = Convert.ToInt32(sqlite_datareader["max_size"]);
 					c.status= Convert.ToInt32(sqlite_datareader["status"]);
 					c.delay_before_saving = Convert.ToInt32(sqlite_datareader["delay_before_saving"]);
@@ -360,16 +360,16 @@ namespace ObdeDex
 					c.reservedInt7 = Convert.ToInt32(sqlite_datareader["reservedInt7"]);
 					c.reservedInt8 = Convert.ToInt32(sqlite_datareader["reservedInt8"]);
 					c.reservedInt9 = Convert.ToInt32(sqlite_datareader["reservedInt9"]);
-					c.version_extension = (string)sqlite_datareader["reservedStr0"];
-					c.reservedStr1 = (string)sqlite_datareader["reservedStr1"];
-					c.reservedStr2 = (string)sqlite_datareader["reservedStr2"];
-					c.reservedStr3 = (string)sqlite_datareader["reservedStr3"];
-					c.reservedStr4 = (string)sqlite_datareader["reservedStr4"];
-					c.reservedStr5 = (string)sqlite_datareader["reservedStr5"];
-					c.reservedStr6 = (string)sqlite_datareader["reservedStr6"];
-					c.reservedStr7 = (string)sqlite_datareader["reservedStr7"];
-					c.reservedStr8 = (string)sqlite_datareader["reservedStr8"];
-					c.reservedStr9 = (string)sqlite_datareader["reservedStr9"];
+					c.version_extension = SqliteDB.unFormatData((string)sqlite_datareader["reservedStr0"]);
+					c.reservedStr1 = SqliteDB.unFormatData((string)sqlite_datareader["reservedStr1"]);
+					c.reservedStr2 = SqliteDB.unFormatData((string)sqlite_datareader["reservedStr2"]);
+					c.reservedStr3 = SqliteDB.unFormatData((string)sqlite_datareader["reservedStr3"]);
+					c.reservedStr4 = SqliteDB.unFormatData((string)sqlite_datareader["reservedStr4"]);
+					c.reservedStr5 = SqliteDB.unFormatData((string)sqlite_datareader["reservedStr5"]);
+					c.reservedStr6 = SqliteDB.unFormatData((string)sqlite_datareader["reservedStr6"]);
+					c.reservedStr7 = SqliteDB.unFormatData((string)sqlite_datareader["reservedStr7"]);
+					c.reservedStr8 = SqliteDB.unFormatData((string)sqlite_datareader["reservedStr8"]);
+					c.reservedStr9 = SqliteDB.unFormatData((string)sqlite_datareader["reservedStr9"]);
 					c.recursif = Convert.ToInt32(sqlite_datareader["recursif"]);
 
 					// id is the primary key, so duplicates should not occur; removing first keeps

@@ -52,12 +52,12 @@ namespace ObdeDex
                 try
                 {
 
-                    real = "\\\\" + tmp.Replace(".", "\\.").Replace("?", ".").Replace("*", ".*").Replace(" ", "");
+                    real = "[\\\\/]" + tmp.Replace(".", "\\.").Replace("?", ".").Replace("*", ".*").Replace(" ", "");
                      
                     // $  fin de chaine
                     // + suivit d'un ou plusieurs 
                     // . N'importe quoi
-                    Regex r = new Regex(real + "($|\\\\.+)", RegexOptions.IgnoreCase);
+                    Regex r = new Regex(real + "($|[\\\\/].+)", RegexOptions.IgnoreCase);
                     regex_extensions_to_save.Add(r);
                 }
                 catch (Exception e)
@@ -75,11 +75,11 @@ namespace ObdeDex
                 string real = "";
                 try
                 {
-                    real = "\\\\" + tmp.Replace(".", "\\.").Replace("?", ".").Replace("*", ".*").Replace(" ", "");
+                    real = "[\\\\/]" + tmp.Replace(".", "\\.").Replace("?", ".").Replace("*", ".*").Replace(" ", "");
                     // $  fin de chaine
                     // + suivit d'un ou plusieurs 
                     // . N'importe quoi
-                    Regex r = new Regex(real + "($|\\\\.+)", RegexOptions.IgnoreCase);
+                    Regex r = new Regex(real + "($|[\\\\/].+)", RegexOptions.IgnoreCase);
                     
                     regex_extensions_to_ignore.Add(r);
                 }

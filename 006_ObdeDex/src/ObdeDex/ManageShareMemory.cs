@@ -233,10 +233,9 @@ namespace ObdeDex
                 // empty argument.
                 action = data.actions.Split(';').First();
                 argument = data.arguments.Split(';').First();
-                // Replace removes every occurrence of the entry, not only the first, so two
-                // identical queued actions are both dropped here while only one of them is played.
-                data.actions = data.actions.Replace(action + ";", "");
-                data.arguments = data.arguments.Replace(argument + ";", "");
+                // Only the first entry is taken off the front of both lists.
+                data.actions = data.actions.Substring(data.actions.IndexOf(';') + 1);
+                data.arguments = data.arguments.Substring(data.arguments.IndexOf(';') + 1);
                 sharedMemory.Data = data;
                 Debug.WriteLine(this + " Set with actions: " + data.actions + " ,arguments: " + data.arguments);
             }

@@ -5,7 +5,6 @@ using System.Security.Cryptography;
 using System.Diagnostics;
 
 using ElraRel;
-using SQLite;
 
 namespace ObdeDex
 {
@@ -77,7 +76,7 @@ namespace ObdeDex
         {
         }
 
-        Window mainWindow = null;
+        dynamic mainWindow = null;
         public ManageUILicense(Window window)
         {
             mainWindow = window;

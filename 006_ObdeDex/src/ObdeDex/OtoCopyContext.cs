@@ -42,8 +42,10 @@ namespace ObdeDex
             _RootDirectoryDataBase = programData+"\\OtoCopy\\Database";
             _RootDirectoryShareMemory = programData + "\\OtoCopy";
             WindowsIdentity user = WindowsIdentity.GetCurrent();
-            _DirectoryDataBase = programData + "\\OtoCopy\\Database\\" + user.User;
-            _DirectoryShareMemory = programData+ "\\OtoCopy\\" + user.User;
+            // Mono does not implement WindowsIdentity.User: the account name stands for the SID.
+            string sid = Type.GetType("Mono.Runtime") != null ? Environment.UserName : user.User.ToString();
+            _DirectoryDataBase = programData + "\\OtoCopy\\Database\\" + sid;
+            _DirectoryShareMemory = programData+ "\\OtoCopy\\" + sid;
             // Daemon debugging is turned on only by the presence of this marker file.
             _debugDaemon = File.Exists("c:\\MyTemp\\DebugDaemon.txt");
             Debug.WriteLine("_debugDaemon:" + _debugDaemon );

@@ -6,7 +6,6 @@ using System.Text.RegularExpressions;
 using System.IO;
 using System.ComponentModel;
 using System.Diagnostics;
-using SQLite;
 
 namespace ObdeDex
 {
@@ -79,7 +78,7 @@ namespace ObdeDex
 
             Debug.WriteLine(this + " isStarted");
             filesToDeal = null;
-            List<String> listfiles = ElraRel.SymeLio.ZenraTia(_configuration.folder_to_save, "*.*");
+            List<String> listfiles = ElraRel.SymeLio.MAGetFiles(_configuration.folder_to_save, "*.*");
             // The listing reports problems through the error string rather than throwing, so a
             // partial list can still be returned with a message.
             last_error = ElraRel.SymeLio.getLastError();
@@ -146,7 +145,7 @@ namespace ObdeDex
             List<String> delfiles = null;
             try
             {
-                delfiles = ElraRel.SymeLio.ZenraTia(pathToCopy, "*.*");
+                delfiles = ElraRel.SymeLio.MAGetFiles(pathToCopy, "*.*");
             }
             catch (UnauthorizedAccessException e)
             {
