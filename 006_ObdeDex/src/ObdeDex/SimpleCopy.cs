@@ -14,8 +14,8 @@ namespace ObdeDex
     public class SimpleCopy
     {
         private ERRORTYPE lastError = ERRORTYPE.NONE;
-        public enum ERRORTYPE { NONE, UNAUTHORIZED, FILE_NOT_FOUND, IOERROR, EXCEPTION, PATH_TOO_LONG };
-        private static readonly  Regex regexExtensionFile = new Regex(@"(\.)?(\w+)?$");
+        public enum ERRORTYPE { NONE, UNAUTHORIZED, FILE_NOT_FOUND, IOERROR, EXCEPTION, PATH_TOO_LONG, DESTINATION_PATH, SOURCE_PATH };
+        private static readonly  Regex regexExtensionFile = new Regex(@"(\.\w+)?$");
         // Contains the last error
         private String errorCopy = "";
         /// <summary>
@@ -112,9 +112,9 @@ namespace ObdeDex
         {
             try
             {
-                // Replaces only the first match of an optional dot plus word characters at the
-                // end. For example, "a.txt" with "_old" gives "a_old.txt".
-                String result = regexExtensionFile.Replace(filename, renameExtension + ".$2", 1);
+                // Inserts renameExtension before the final extension, or at the end when there is
+                // none. For example, "a.txt" with "_old" gives "a_old.txt", "README" "README_old".
+                String result = regexExtensionFile.Replace(filename, renameExtension + "$1", 1);
                 return result;
             }
             catch (Exception e)

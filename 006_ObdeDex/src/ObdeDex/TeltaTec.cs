@@ -26,10 +26,10 @@ namespace ObdeDex
         /// </summary>
         private Regex regex_drive = new Regex(@"^.+:");
         /// <summary>
-        /// Collapses each run of '+' into one backslash when building the version-folder filter
-        /// path.
+        /// Collapses each run of backslashes after the first character into one when building the
+        /// marker filter path, so a network path keeps its leading "\\".
         /// </summary>
-        private Regex regex_splash = new Regex(@"\+");
+        private Regex regex_splash = new Regex(@"(?<!^)\\+");
 
         private int percentStatus = 0;
         private int lastPercentStatus = 0;
@@ -138,9 +138,9 @@ namespace ObdeDex
             }
             
 
-            // The backup folder named after the configuration id is excluded so it is never
+            // The marker file named after the configuration id is excluded so it is never
             // deleted as a stray file.
-            string filter = pathToCopy + "\\" + _configuration.id; // we ignore the directory version
+            string filter = pathToCopy + Path.DirectorySeparatorChar + _configuration.id; // we ignore the directory version
             filter = regex_splash.Replace(filter, "\\");
             List<String> delfiles = null;
             try
