@@ -32,7 +32,7 @@ namespace BravaTec
         private Boolean debugPath = false;
         private Boolean isConnected = true;
         private Regex regex_drive = new Regex("^.+:");
-        private Regex regex_splash = new Regex(@"\+");
+        private Regex regex_splash = new Regex(@"(?<!^)\\+");
         /// <summary>
         /// Both events are static and therefore shared by every instance. Pausing, resuming or
         /// stopping one configuration affects all of them.
@@ -477,7 +477,8 @@ namespace BravaTec
                             String OldFolder = cleanDrive(history.oldfilename);
                             String path_copy = history.filename;
                             // Destination path: copy root plus the entry path with its drive
-                            // prefix removed. Any "+" in the result is replaced by a backslash.
+                            // prefix removed. Runs of backslashes after the first character
+                            // collapse to one, so a network path keeps its leading "\\".
                             String nfDir = regex_splash.Replace(this._configuration.folder_to_copy + @"\" + getLastFolder(orgFolder, folderToSave), @"\");
                             String nfDir_oldFile = regex_splash.Replace(this._configuration.folder_to_copy + @"\" + getLastFolder(OldFolder, folderToSave), @"\");
 
@@ -531,7 +532,7 @@ namespace BravaTec
                                     {
                                         actions.Remove(orgFolder + "@" + history.ffiletype);
                                         actions.Add(orgFolder + "@" + history.ffiletype, "copy");
-                                        if (history.ffiletype == FTYPE.DIR)
+                                        if (history.ffiletype == FTYPE.FOLDER)
                                         {
                                             try
                                             {
@@ -665,7 +666,7 @@ namespace BravaTec
                                                 otoWatcher.removeIgnoredFile(history.filename);
                                             }
                                         }
-                                        else if (history.ffiletype == FTYPE.UNKNOW)
+                                        else if (history.ffiletype == FTYPE.UNKNOWN)
                                         {
                                             InfoWatcher e3 = new InfoWatcher();
                                             e3.type = Messagetype.elementsCopyABORTED;
@@ -760,7 +761,7 @@ namespace BravaTec
                                             // backup directory is missing, the new one is created
                                             // instead. A missing source still counts as success so
                                             // the entry is not retried.
-                                            if (history.ffiletype == FTYPE.DIR)
+                                            if (history.ffiletype == FTYPE.FOLDER)
                                             {
                                                 if (Directory.Exists(path_copy))
                                                 {
@@ -1055,7 +1056,7 @@ namespace BravaTec
                 {
                     filesToKeep.Add(history.final_filename, true);
                 }
-                request += "source_filename = '" + (history.source_filename ?? "").Replace("'", "''") + "' or ";
+                request += "source_filename = '" + SyvoZa.SqliteDB.formatData(history.source_filename ?? "") + "' or ";
             }
             // The ':::::' term closes the trailing "or". With an empty list the query matches only
             // that literal name.

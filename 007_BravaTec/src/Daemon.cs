@@ -479,6 +479,7 @@ namespace BravaTec
         public void DisposeDaemon()
         {
             detectDrive.Close();
+            systray.Dispose();
         }
 
         /// <summary>
@@ -553,7 +554,7 @@ namespace BravaTec
 
         public void delete_configuration(string id)
         {
-            ConfigurationV2 configuration = configurationDB.getConfiguration(id);
+            ConfigurationV2 configuration = (ConfigurationV2)this._configurations[id];
             if (configuration != null)
             {
                 this.stopConfiguration(configuration);

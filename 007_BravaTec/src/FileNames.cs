@@ -45,7 +45,9 @@ namespace BravaTec
             {
                 if (hist.action == "rename")
                 {
-                    string resultReplace = h.filename.Replace(hist.oldfilename, hist.filename);
+                    // Only a leading path prefix is renamed: the old name itself or a path below it.
+                    string rest = h.filename.StartsWith(hist.oldfilename, StringComparison.Ordinal) ? h.filename.Substring(hist.oldfilename.Length) : null;
+                    string resultReplace = (rest == "" || (rest != null && (rest[0] == '\\' || rest[0] == '/'))) ? hist.filename + rest : h.filename;
 
                     // Skips the entry's own rename so it is not applied to itself.
                     if (resultReplace != h.filename && hist != h)

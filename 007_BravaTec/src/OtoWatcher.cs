@@ -135,7 +135,7 @@ namespace BravaTec
                 history.date = System.DateTime.Now;
                 history.id_configuration = watcher._configuration.id;
                 history.user = "";
-                history.ffiletype = EvreZa.FTYPE.FIXE;
+                history.ffiletype = EvreZa.FTYPE.FILE;
                 history.filename = e.FullPath.ToString();
                 Debug.WriteLine(this + " (" + call + ") DETECT CHANGE ON " + action + " " + history.filename);
                 ListHistory list = ListHistory.get(watcher._configuration.id);
