@@ -854,7 +854,7 @@ namespace MeldeRiaCopy
              success &= configurationDB.delConfiguration(configuration);
              success &= eventlogDB.deleteEvenlogs("");
              success &= statisticDB.deleteStatistics("");
-             success &=  historyDB.deleteHistories("");
+             success &=  historyDB.deleteHistories("", historyDB.selectCount(""));
              success &=  maHistoryRename.deleteHistoriesRename("");
              string erreurs = "";
              if (!success)
@@ -958,11 +958,13 @@ namespace MeldeRiaCopy
              wbTmp = null;
              mainWindow.IsEnabled = true;
              int num_selected = (int)((Button)sender).DataContext;
+             // save() rebuilds and re-sorts the list, so the target is found again by its id.
+             string id_selected = num_selected > 0 ? listIDs[num_selected].id : null;
 
              // The selection moves only if the save passed validation. Otherwise, the user stays
              // on the form with the warnings.
              if (save())
-                 loadConfiguration(num_selected, null);
+                 loadConfiguration(num_selected > 0 ? (int)SELECTION.NEW_ITEM : num_selected, id_selected);
          }
 
          private void OnApplyDeleting(object sender, RoutedEventArgs e)

@@ -145,7 +145,7 @@ namespace MeldeRiaCopy
 					manageUI.synchronizationExecuteCopy(synchronize.executeCopy);
 					manageUI.synchronizationExecuteDelete(synchronize.executeDelete);
 
-					if (synchronize.exit_status == TeltaTec.EXIT.SYNC_ERROR) {
+					if (synchronize.exit_status == TeltaTec.EXIT.KO) {
 						manageUI.synchronizationInfo(synchronize.message, true);
 					} else {
 						manageUI.synchronizationInfo(synchronize.message, false);
@@ -171,10 +171,10 @@ namespace MeldeRiaCopy
 			synchronize.saveEventlog("",Properties.Resources.Synchro_start.Replace("%1",_configuration.folder_to_save));
 			exit_status = synchronize.DoWork(gestionnaireTask.executeCopy, gestionnaireTask.executeDelete, gestionnaireTask);
 			
-			if (exit_status == TeltaTec.EXIT.SYNC_ERROR) {
+			if (exit_status == TeltaTec.EXIT.KO) {
 				message = Properties.Resources.Synchro_error.Replace("%1",_configuration.folder_to_save);
 
-			} else if (exit_status == TeltaTec.EXIT.SYNC_CANCELLED) {
+			} else if (exit_status == TeltaTec.EXIT.CANCELLED) {
 				message = Properties.Resources.Synchro_cancelled;
 			} else {
 				//update database
@@ -236,7 +236,7 @@ namespace MeldeRiaCopy
 				// sender is this worker, so these fields are the same as gestionnaireTask's.
 				manageUI.EnableDisableSynchro(status_btSyncho, status_btCancel);
 
-				if (exit_status == TeltaTec.EXIT.SYNC_ERROR) {
+				if (exit_status == TeltaTec.EXIT.KO) {
 					manageUI.synchronizationInfo(gestionnaireTask.message, true);
 				} else {
 					manageUI.synchronizationInfo(gestionnaireTask.message, false);
