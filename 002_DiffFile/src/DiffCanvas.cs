@@ -11,7 +11,7 @@ using System.Windows.Media;
 using System.Windows.Input;
 using System.Linq;
 using DiffFile;
-using CmpFiles;
+using static DiffFile.CmpFiles;
 using System.Windows.Threading;
 
 namespace DiffFile {

@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
-using MADiffFile;
+using DiffFile;
 using ObdeDex;
 using ElraRel;
-
-using ObdeDex.other.URL;
-using ObdeDex.other.update;
 
 namespace MibeTro
 {

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Threading;
 using System.Diagnostics;
 using ObdeDex;
-using ObdeDex.other.URL;
 using ElraRel;
 using System.Collections.Generic;
 
@@ -135,11 +134,11 @@ namespace MibeTro
 				manageUI.progressBarInfo(message,false);
 				
 				exit_status=macompare.DoWork(this._executeMD5,this._executeSynchronisation,worker);
-				if (exit_status==ObdeDex.MACompare.EXIT.ERROR){
+				if (exit_status==ObdeDex.MACompare.EXIT.KO){
 					// Synchro_error is written with "%s", so this "%1" replace only fills it in if
 					// the resource text carries "%1".
 					this.message=Properties.Resources.Synchro_error.Replace("%1",_configuration.folder_to_save);
-				}else if (exit_status==ObdeDex.MACompare.EXIT.ABORD){
+				}else if (exit_status==ObdeDex.MACompare.EXIT.CANCELLED){
 					this.message=Properties.Resources.Synchro_cancelled;
 				}else if (this._executeSynchronisation){
 					this.message=Properties.Resources.Synchro_done;
@@ -188,7 +187,7 @@ namespace MibeTro
 			threadState.status=macompare.getStatus();
 			manageUI.EnableDisableButtonsCompare(this.status_btSyncho,this.status_btCancel);
 			
-			if (exit_status==ObdeDex.MACompare.EXIT.ERROR){
+			if (exit_status==ObdeDex.MACompare.EXIT.KO){
 				manageUI.progressBarInfo(threadState.message,true);
 			}else{
 				manageUI.progressBarInfo(threadState.message,false);

@@ -1032,9 +1032,9 @@ namespace MibeTro
             {
                 btDealHiddenFiles.IsChecked = true;
             }
-            // Read as a number with "0" by default, and passed to every re-comparison in
-            // action_refresh.
-            maxDiffFile = Convert.ToDouble(u.getValue("maxDiffFile", "0"));
+            // Read as a number under the compare's name and default, and passed to every
+            // re-comparison in action_refresh.
+            maxDiffFile = Convert.ToDouble(u.getValue("maxDiffDate", ManageUILicense.MAX_DIFF_DATE_DEFAULT));
 
 
 
