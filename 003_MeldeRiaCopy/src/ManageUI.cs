@@ -200,7 +200,7 @@ namespace MeldeRiaCopy
                 // When the source path is not kept under the destination, deletion can touch files
                 // directly in the destination folder, so the user is warned first.
                 if (configuration.not_keep_path_to_save == 1)
-                    warningMessageHTML("Information", MeldeRiaCopy.Properties.Resources.warning_remove_file_directory.Replace("%1", configuration.folder_to_copy));
+                    warningMessageHTML("Information", MeldeRiaCopy.Properties.Resources.warning_remove_file_directory.Replace("{0}", configuration.folder_to_copy));
 
 
                 sync_tmp.setExecuteDelete(true);
@@ -1659,7 +1659,7 @@ namespace MeldeRiaCopy
 
                  Debug.WriteLine("File " + file);
                  if (do_export(file))
-                     warningMessageHTML(MeldeRiaCopy.Properties.Resources.warning, MeldeRiaCopy.Properties.Resources.export_successful);
+                     warningMessageHTML(MeldeRiaCopy.Properties.Resources.warning, MeldeRiaCopy.Properties.Resources.export_successful.Replace("{0}", file));
                  else
                      warningMessageHTML(MeldeRiaCopy.Properties.Resources.warning, MeldeRiaCopy.Properties.Resources.error_export);
 

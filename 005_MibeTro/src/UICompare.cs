@@ -135,9 +135,7 @@ namespace MibeTro
 				
 				exit_status=macompare.DoWork(this._executeMD5,this._executeSynchronisation,worker);
 				if (exit_status==ObdeDex.MACompare.EXIT.KO){
-					// Synchro_error is written with "%s", so this "%1" replace only fills it in if
-					// the resource text carries "%1".
-					this.message=Properties.Resources.Synchro_error.Replace("%1",_configuration.folder_to_save);
+					this.message=Properties.Resources.Synchro_error.Replace("%s",_configuration.folder_to_save);
 				}else if (exit_status==ObdeDex.MACompare.EXIT.CANCELLED){
 					this.message=Properties.Resources.Synchro_cancelled;
 				}else if (this._executeSynchronisation){

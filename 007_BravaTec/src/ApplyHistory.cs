@@ -268,7 +268,7 @@ namespace BravaTec
 
                     InfoWatcher e0 = new InfoWatcher();
                     e0.type = Messagetype.info;
-                    e0.message = BravaTec.Properties.Resources.start_watcher.Replace("%1", this._configuration.folder_to_save);
+                    e0.message = BravaTec.Properties.Resources.start_watcher.Replace("%1", this._configuration.name).Replace("%2", this._configuration.folder_to_save);
                     this.OnInfoWatcher(e0);
 
                     this.Start();

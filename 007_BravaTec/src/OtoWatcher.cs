@@ -309,7 +309,7 @@ namespace BravaTec
                         InfoWatcher info = new InfoWatcher();
                         info.type = ObdeDex.Messagetype.MESSAGE_ERROR_36;
          
-                        info.message = Properties.Resources.start_watcher.Replace("%1", m_watcher._configuration.folder_to_save);
+                        info.message = Properties.Resources.start_watcher.Replace("%1", m_watcher._configuration.name).Replace("%2", m_watcher._configuration.folder_to_save);
                         this.OnInfoHandler(info);
                         
                         this.isStarted = true;
@@ -387,7 +387,7 @@ namespace BravaTec
                 InfoWatcher info = new InfoWatcher();
                 info.type = ObdeDex.Messagetype.MESSAGE_ERROR_36;
          
-                info.message = Properties.Resources.stop_watcher.Replace("%1", m_watcher._configuration.folder_to_save);
+                info.message = Properties.Resources.stop_watcher.Replace("%1", m_watcher._configuration.name).Replace("%2", m_watcher._configuration.folder_to_save);
                 this.OnInfoHandler(info);
 
             }
