@@ -199,7 +199,7 @@ namespace Tests
             Assert.True(waitUntil(() => connected.Contains(true)));
             new DirToCopy(c).deleteID();
             f.daemon.UnPlugEvent(null, null);
-            Assert.True(waitUntil(() => f.hasReceived("UnPlugged " + c.id)));
+            Assert.True(waitUntil(() => connected.Contains(false)));
 
             write(c.folder_to_save, "late.txt", "late");
             HistoryDB histories = new HistoryDB(c.id);
