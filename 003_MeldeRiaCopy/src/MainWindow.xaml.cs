@@ -283,11 +283,6 @@ namespace MeldeRiaCopy
 
         #region MENU
 
-        private void OnMenu_Save(object sender, RoutedEventArgs e)
-        {
-            manageUI.save();
-        }
-
         private void OnMenu_Export(object sender, RoutedEventArgs e)
         {
             manageUI.OnMenu_Export();
