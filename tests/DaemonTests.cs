@@ -153,9 +153,18 @@ namespace Tests
             Assert.Null(OtoWatcher.getOtoWatcher(f.purged.id));
 
             ConfigurationV2 c = started(0);
-            write(c.folder_to_save, "a.txt", "hello");
-            string copy = Path.Combine(c.folder_to_copy, "a.txt");
-            Assert.True(waitUntil(() => File.Exists(copy) && File.ReadAllText(copy) == "hello"));
+            // Moved in all at once: one watcher event per file, so a lost queue entry is a file not copied.
+            string[] names = Enumerable.Range(0, 10).Select(n => n + ".txt").ToArray();
+            string outside = TestEnv.NewDir("outside");
+            foreach (string name in names)
+                write(outside, name, "hello " + name);
+            foreach (string name in names)
+                File.Move(Path.Combine(outside, name), Path.Combine(c.folder_to_save, name));
+            foreach (string name in names)
+            {
+                string copy = Path.Combine(c.folder_to_copy, name);
+                Assert.True(waitUntil(() => File.Exists(copy) && File.ReadAllText(copy) == "hello " + name), name);
+            }
             HistoryDB histories = new HistoryDB(c.id);
             Assert.True(waitUntil(() => histories.selectCount("where action = 'done'") > 0 && histories.selectCount("where action = 'copy'") == 0));
             Assert.True(waitUntil(() => new StatisticDB(c.id).getStatistic().apply_history_to_copy == 0));

@@ -70,7 +70,10 @@ namespace BravaTec
         /// </summary>
         public void add_withoutSave(History h)
         {
-            ((List<History>)lists[_configuration.id]).Add(h);
+            lock (this)
+            {
+                ((List<History>)lists[_configuration.id]).Add(h);
+            }
             System.Diagnostics.Debug.WriteLine(this + " (" + call + ") new element(" + ((List<History>)lists[_configuration.id]).Count + ")");
         }
 
@@ -96,12 +99,18 @@ namespace BravaTec
             if (this.save.isStarted)
             {
                 this.save.Pause();
-                ((List<History>)lists[_configuration.id]).Add(h);
+                lock (this)
+                {
+                    ((List<History>)lists[_configuration.id]).Add(h);
+                }
                 this.save.Resume();
             }
             else
             {
-                ((List<History>)lists[_configuration.id]).Add(h);
+                lock (this)
+                {
+                    ((List<History>)lists[_configuration.id]).Add(h);
+                }
                 this.save.Start();
             }
         }
