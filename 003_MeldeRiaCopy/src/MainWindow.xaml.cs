@@ -23,12 +23,16 @@ namespace MeldeRiaCopy
         private const int MAX_ROWS = 1000;
 
         private ManageUI manageUI;
+        private TabHasChanged notificationsTabChanged;
+        private TabHasChanged sentFilesTabChanged;
         private ManageUILicense manageUILicense;
         private UserPref userPref = new UserPref(ManageUILicense.shortProductName);
 
         public MainWindow()
         {
             InitializeComponent();
+            notificationsTabChanged = new TabHasChanged(myTabNotifications);
+            sentFilesTabChanged = new TabHasChanged(myTabSentFiles);
             UICommon.applicationName = Properties.Resources.appName;
             DorleVik.mainNamespace = "MeldeRiaCopy";
             selectPreferences();
@@ -212,6 +216,21 @@ namespace MeldeRiaCopy
             btToggleSynchronization.IsDefault = sender == btToggleSynchronization;
             btToggleDataSent.IsDefault = sender == btToggleDataSent;
             selectTab();
+        }
+
+        /// <summary>
+        /// The notifications or sent-files grid is read again when its tab becomes the selected
+        /// one. Selections bubbled from the controls inside the tabs are ignored, and so are the
+        /// events raised before ManageUI exists.
+        /// </summary>
+        private void OnTabChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (e.OriginalSource != sender || manageUI == null)
+                return;
+            if (notificationsTabChanged.isChanged())
+                updateDataGridNotifications(manageUI.currentId);
+            if (sentFilesTabChanged.isChanged())
+                updateDataGridSentFiles(manageUI.currentId);
         }
 
         #endregion
