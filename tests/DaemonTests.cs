@@ -135,7 +135,7 @@ namespace Tests
         ConfigurationV2 start(ConfigurationV2 c)
         {
             f.ui.OnAddConfiguration(c);
-            Assert.True(waitUntil(() => OtoWatcher.getOtoWatcher(c.id) != null));
+            Assert.True(waitUntil(() => OtoWatcher.getOtoWatcher(c.id) != null && OtoWatcher.getOtoWatcher(c.id).EnableRaisingEvents));
             return c;
         }
 
@@ -232,7 +232,7 @@ namespace Tests
             c.extensions_to_save = "*.txt";
             Assert.True(db.setConfiguration(c));
             f.ui.OnRestartConfiguration(c);
-            Assert.True(waitUntil(() => OtoWatcher.getOtoWatcher(c.id) != null && OtoWatcher.getOtoWatcher(c.id) != first));
+            Assert.True(waitUntil(() => OtoWatcher.getOtoWatcher(c.id) != null && OtoWatcher.getOtoWatcher(c.id) != first && OtoWatcher.getOtoWatcher(c.id).EnableRaisingEvents));
             write(c.folder_to_save, "skip.doc", "doc");
             write(c.folder_to_save, "keep.txt", "txt");
             Assert.True(waitUntil(() => File.Exists(Path.Combine(c.folder_to_copy, "keep.txt"))));
