@@ -146,25 +146,26 @@ namespace ObdeDex
         {
             if (varTemp == null)
             {
-                varTemp = new List<Regex>();
+                List<Regex> list = new List<Regex>();
 
                 // recuperer le repertoire temporaire de window
                 String orgPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
                 if (orgPath != null)
                 {
-                    varTemp.Add(new Regex("^" + orgPath.Replace("\\", "@") + ".+", RegexOptions.IgnoreCase));
+                    list.Add(new Regex("^" + orgPath.Replace("\\", "@") + ".+", RegexOptions.IgnoreCase));
                 }
                 orgPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
                 if (orgPath != null)
                 {
-                    varTemp.Add(new Regex("^" + orgPath.Replace("\\", "@") + ".+", RegexOptions.IgnoreCase));
+                    list.Add(new Regex("^" + orgPath.Replace("\\", "@") + ".+", RegexOptions.IgnoreCase));
                 }
 
                 orgPath = System.Environment.GetEnvironmentVariable("TEMP");
                 if (orgPath != null)
                 {
-                    varTemp.Add(new Regex("^" + orgPath.Replace("\\", "@") + ".+", RegexOptions.IgnoreCase));
+                    list.Add(new Regex("^" + orgPath.Replace("\\", "@") + ".+", RegexOptions.IgnoreCase));
                 }
+                varTemp = list;
             }
 
             foreach (Regex r in varTemp)
