@@ -17,8 +17,7 @@ namespace SyvoZa
         String errorException = "";
 
         /// <summary>
-        /// Double quotes get a backslash and single quotes become £. unFormatData reverses only the
-        /// second change.
+        /// Double quotes get a backslash and single quotes become £. unFormatData reverses both.
         /// </summary>
         public static string formatData(string s)
         {
@@ -26,7 +25,7 @@ namespace SyvoZa
         }
         public static string unFormatData(string s)
         {
-            return s.Replace("£", "'");
+            return s.Replace("£", "'").Replace("\\\"", "\"");
         }
 
         /// <summary>

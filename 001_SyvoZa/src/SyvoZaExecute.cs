@@ -118,15 +118,17 @@ namespace SyvoZa
             }
             catch (SQLiteException e)
             {
+                request.close();
                 request.sql_con = null;
                 request.reader = null;
-                // A busy file is retried by recursion, with no delay and no attempt limit. The
+                // A busy file is retried by recursion after 122 ms, with no attempt limit. The
                 // lock is released before the retry, and the early return keeps it from being
                 // released twice.
                 if (e.Message == "database is locked")
                 {
                     OnCrash(Thread.CurrentThread.Name + " " + lockname + " /  " + DateTime.Now.Second + DateTime.Now.Millisecond + " TRY AGAIN (Select)");
                     ldatatactis.release();
+                    Thread.Sleep(122);
                     execute_select(request);
                     return;
                 }

@@ -216,9 +216,11 @@ namespace MeldeRiaCopy
 		 
         public void chk_SynchroToDatabase_Click()
         {
-            // Expects a synchronisation object for the current id, unlike chk_SynchroDelete_Click,
-            // which checks for null.
+            // Like chk_SynchroDelete_Click, ignores the click while there is no synchronisation
+            // object for the current id.
             UISynchronize sync_tmp = UISynchronize.get(currentId);
+            if (sync_tmp == null)
+                return;
 
           
             if (mainWindow.chk_SynchroToDatabase.IsChecked == true)
@@ -1427,6 +1429,7 @@ namespace MeldeRiaCopy
                      catch (Exception e)
                      {
                          errors += e.Message;
+                         warningMessageHTML(MeldeRiaCopy.Properties.Resources.warning, errors);
                          return false;
                      }
 

@@ -115,8 +115,8 @@ namespace MibeTro
             }
 
             // Synchronising a folder onto itself is refused, but a plain comparison of a folder
-            // with itself is allowed. The paths are compared as exact strings.
-            if (executeSynchronisation && configuration.folder_to_copy == configuration.folder_to_save)
+            // with itself is allowed. The full paths are compared without case or trailing separator.
+            if (executeSynchronisation && String.Compare(Path.GetFullPath(configuration.folder_to_copy).TrimEnd('\\'), Path.GetFullPath(configuration.folder_to_save).TrimEnd('\\'), true) == 0)
             {
                 this.warningMessageHTML("Information", Properties.Resources.folder_are_same);
                 return;
@@ -150,9 +150,7 @@ namespace MibeTro
             }
 
             extIgnored = PreferenceValues.sortString(this.configuration.extensions_to_save.Replace(" ", ""), ',');
-            // The sorted string in extIgnored is not used here; the raw extensions_to_save text is
-            // what gets stored.
-            sourceIsModified = preferenceValues.setLastValue("extensions_to_save", this.configuration.extensions_to_save);
+            sourceIsModified = preferenceValues.setLastValue("extensions_to_save", extIgnored);
             if (sourceIsModified)
             {
                 preferenceValues.setComboBox("extensions_to_save", mainWindow.extensions_to_compare);

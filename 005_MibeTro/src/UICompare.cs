@@ -147,6 +147,7 @@ namespace MibeTro
 				manageUI.progressBarInfo(message,false);
 				
 			}else{
+				exit_status=ObdeDex.MACompare.EXIT.KO;
 				this.message=macompare.getLastError();
 				manageUI.progressBarInfo(message,true);
 			}
@@ -185,6 +186,10 @@ namespace MibeTro
 			threadState.status=macompare.getStatus();
 			manageUI.EnableDisableButtonsCompare(this.status_btSyncho,this.status_btCancel);
 			
+			if (e.Error!=null){
+				exit_status=ObdeDex.MACompare.EXIT.KO;
+				threadState.message=e.Error.Message;
+			}
 			if (exit_status==ObdeDex.MACompare.EXIT.KO){
 				manageUI.progressBarInfo(threadState.message,true);
 			}else{
