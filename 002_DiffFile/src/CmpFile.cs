@@ -176,9 +176,7 @@ namespace DiffFile
                       int realLength = line.Length + tabs;
                       if (this.maxLength < realLength) { this.maxLength = realLength; }
 
-                      // Any exception, including this size limit, is swallowed by the catch below,
-                      // so oversized content gives a partial load with no error and Clone is never
-                      // called.
+                      // As for a file, the size limit reaches the caller (the catch below rethrows).
                       if (kBtotal / 1024 > MAXSIZE) { throw new Exception("Too much data to load (>" + MAXSIZE + ".Koctets)"); }
                       storeNewLine(line);
                     }
@@ -189,6 +187,7 @@ namespace DiffFile
             }
             catch (Exception)
             {
+                throw;
             }
         }
 

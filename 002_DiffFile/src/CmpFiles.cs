@@ -120,6 +120,10 @@ namespace DiffFile
             int j = 0; //numéro de ligne à partir du document1
             result.maxLengthF1 = f1.maxLength;
             result.maxLengthF2 = f2.maxLength;
+            result.cmp_linesF1 = f1.cmp_lines;
+            result.cmp_linesF2 = f2.cmp_lines;
+            result.linesF1 = f1.lines;
+            result.linesF2 = f2.lines;
 
             while (j < f1.nbLine)
             {
@@ -215,9 +219,7 @@ namespace DiffFile
               toAdd.status = ComparedLine.STATE.ADDED;
               toAdd.nline1 = j;
               toAdd.nline2 = i;
-              // These entries take line from cmp_line, so with whitespace ignored they show the
-              // collapsed text and not the original.
-              toAdd.line = cmp_lineF2;
+              toAdd.line = f2.lines[i];
               result.lines.Add(toAdd);
                 i++;
              }

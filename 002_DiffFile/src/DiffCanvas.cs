@@ -55,10 +55,10 @@ namespace DiffFile {
     public event TextChangeEventHandler TextChanged;
     protected virtual void OnTextChanged(object sender, TextChangedEventArgs e) {
       if (this.TextChanged != null) {
-        // Closing and re-enabling the timer restarts the 2-second wait, so the comparison runs
+        // Stopping and re-enabling the timer restarts the 2-second wait, so the comparison runs
         // only once typing has paused for 2 seconds. AutoReset is false, so each pause fires once.
         if (timerRefresh.Enabled)
-          timerRefresh.Close();
+          timerRefresh.Stop();
         timerRefresh.AutoReset = false;
         timerRefresh.Interval = 2000; // 2 seconds
         timerRefresh.Enabled = true;
@@ -145,12 +145,12 @@ namespace DiffFile {
       while (true) {
         if (caretPos.CompareTo(startDocumentPos) < 0)
             break;
+        currentLineNumber++;
         int numberOfLinesMoved;
         startDocumentPos = startDocumentPos.GetLineStartPosition(1, out numberOfLinesMoved);
 
         if (numberOfLinesMoved == 0)
             break;
-        currentLineNumber++;
       }
       return currentLineNumber;
     }

@@ -62,7 +62,8 @@ namespace RenroLia
         }
 
         /// <summary>
-        /// Compares the edited texts again.
+        /// Compares the edited texts again. Texts over CmpFile.MAXSIZE are left as typed and the
+        /// message is shown instead.
         /// </summary>
         private void diffCanvas_TextChanged(object sender, object e)
         {
@@ -70,7 +71,17 @@ namespace RenroLia
             {
                 return;
             }
-            cmpFiles.loadFromContent(diffCanvas.getTextF1(), diffCanvas.getTextF2());
+            try
+            {
+                cmpFiles.loadFromContent(diffCanvas.getTextF1(), diffCanvas.getTextF2());
+            }
+            catch (Exception ex)
+            {
+                errorMessage.Text = ex.Message;
+                errorMessage.Visibility = Visibility.Visible;
+                return;
+            }
+            errorMessage.Visibility = Visibility.Collapsed;
             diffCanvas.showDifferences(cmpFiles.CompareV2(true));
         }
     }
