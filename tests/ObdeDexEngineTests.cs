@@ -326,6 +326,7 @@ namespace Tests
         {
             string csv = Path.Combine(Path.GetTempPath(), "Book1.csv");
             File.Delete(csv);
+            new CreateExcelDoc().addData(1, 1, "no header before");
             CreateExcelDoc excel = new CreateExcelDoc();
             Assert.True(excel.isAvailable);
             excel.createHeaders(1, 1, "2 files", 6, System.Drawing.Color.LightBlue, true, 20);

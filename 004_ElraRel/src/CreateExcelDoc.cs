@@ -152,9 +152,9 @@ namespace ElraRel
             worksheet.Cells[row, col] = data;
 
             Cells rg = this.getCellName( row, col, 0 );
-            workSheet_range.EntireColumn.AutoFit();
 
             workSheet_range = (Range) worksheet.Range[rg.cell1, rg.cell2];
+            workSheet_range.EntireColumn.AutoFit();
             workSheet_range.Borders.Color = System.Drawing.Color.Black.ToArgb();
 
             workSheet_range.NumberFormat = format;

@@ -68,6 +68,8 @@ namespace ElraRel
                 startInfo.UseShellExecute = false;
 
                 Process Process = Process.Start(startInfo);
+                // The redirected output is drained, or a program that writes more than the pipe holds blocks.
+                Process.BeginOutputReadLine();
 
             }
             catch (Exception ex)

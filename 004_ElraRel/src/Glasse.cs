@@ -133,6 +133,7 @@ namespace ElraRel
         public void stop() {
             if (canvas == null) return;
             myStoryboard.Pause();
+            if (disableWindow) this.mainWindow.IsEnabled = true;
             container.Children.Remove(canvas);
         }
     }

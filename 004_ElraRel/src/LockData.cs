@@ -11,7 +11,7 @@ namespace ElraRel
     public class LockData
     {
         public string MUTEXNAME { get; private set; }
-        public bool isNew { get; private set; }
+        public bool isNew { get; internal set; }
      
         private Mutex mutex = null;
         private bool inWaiting= false;
@@ -56,36 +56,37 @@ namespace ElraRel
         /// </summary>
         public void wait()
         {
-            lock (this)
-            {
-                wait(System.TimeSpan.MinValue);
-            }
+            wait(System.TimeSpan.MinValue);
         }
 
         public void wait(TimeSpan timeout)
         {
-            lock (this)
+            // Le mutex est attendu hors de lock(this), que release() d'un autre thread doit pouvoir prendre
+            MADebug.WriteLine(debug, this + " in waiting");
+            try
             {
-                MADebug.WriteLine(debug, this + " in waiting");
-                try
-                {
-                    bool aquired;
-                    if (timeout!= System.TimeSpan.MinValue)
-                        aquired = mutex.WaitOne(timeout);
-                    else
-                        aquired = mutex.WaitOne();
+                bool aquired;
+                if (timeout!= System.TimeSpan.MinValue)
+                    aquired = mutex.WaitOne(timeout);
+                else
+                    aquired = mutex.WaitOne();
 
-                    if (aquired)
-                    {
-                        MADebug.WriteLine(debug, this + " in waiting (finished)");
+                if (aquired)
+                {
+                    MADebug.WriteLine(debug, this + " in waiting (finished)");
+                    lock (this)
                         inWaiting = true;
-                    }
                 }
-                catch (AbandonedMutexException e)
+            }
+            catch (AbandonedMutexException e)
+            {
+                // Le mutex abandonné est quand même acquis : il doit être libéré par release()
+                lock (this)
                 {
                     open();
-                    MADebug.WriteLine(debug, this + " abandonné ! " + e.Message);
+                    inWaiting = true;
                 }
+                MADebug.WriteLine(debug, this + " abandonné ! " + e.Message);
             }
         }
 

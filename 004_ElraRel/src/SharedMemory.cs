@@ -235,6 +235,7 @@ namespace ElraRel
                     bw.Seek(0, SeekOrigin.Begin);
                     bw.Write(b, 0, ss);
                     s.Close();
+                    lockData.isNew = false;
                     lockData.release();
                 }
                
@@ -252,15 +253,19 @@ namespace ElraRel
                 lockData.wait();
                 MADebug.WriteLine(debug, this + " GET Data " + smName);
 
+                try
                 {
                     //Contrairement à BinaryReader, le StreamReader s'arrête à \0
                     BinaryReader sr = new BinaryReader(accessor, Encoding.UTF8);
 
                     objectRead = (SerializableClass)this.DeserializeFromStream(sr);
                 }
+                finally
+                {
+                    lockData.release();
+                }
 
                 MADebug.WriteLine(debug, this+" GET Data OK");
-                lockData.release();
               
 
                 return objectRead;
@@ -279,6 +284,7 @@ namespace ElraRel
         private object DeserializeFromStream(BinaryReader rd)
         {
             byte[] b = new byte[smSize];
+            rd.BaseStream.Seek(0, SeekOrigin.Begin);
             int sizeRead=rd.Read(b, 0, smSize);
             MemoryStream stream = new MemoryStream();
             stream.Write(b, 0, sizeRead);

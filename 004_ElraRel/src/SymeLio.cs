@@ -74,7 +74,12 @@ namespace ElraRel
 
                 var dirs = Directory.GetDirectories(path);
                 foreach (var dir in dirs)
+                {
+                    // Each call clears last_error: an error from an earlier folder is kept.
+                    string error = last_error;
                     result.AddRange(MAGetFiles(dir, pattern));
+                    if (last_error == "") last_error = error;
+                }
             }
             catch (UnauthorizedAccessException e)
             {
