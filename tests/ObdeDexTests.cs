@@ -141,7 +141,8 @@ namespace Tests
             public void FromDaemonUpdateNbFilesWaiting(ShareMemOtocopy c) { last = c; received.Set(); }
             public void FromDaemonStopConfiguration(ShareMemOtocopy c) { }
             public void FromDaemonPlugged(ShareMemOtocopy c) { last = c; received.Set(); }
-            public void FromDaemonUnPlugged(ShareMemOtocopy c) { }
+            public ManualResetEvent unplugged = new ManualResetEvent(false);
+            public void FromDaemonUnPlugged(ShareMemOtocopy c) { unplugged.Set(); throw new InvalidOperationException("UI handler failed"); }
             public void FromDaemonStartConfiguration(ShareMemOtocopy c) { }
             public void warningMessage(string title, string message) { }
             public void FromDaemonReinitOtoCopyDone() { }
@@ -195,6 +196,16 @@ namespace Tests
             Assert.True(ui.received.WaitOne(10000));
             Assert.Equal("41", ui.last.id);
             Assert.Equal(3, ui.last.NumberFilesToApply);
+
+            // A UI handler that throws leaves the block unlocked: the daemon's next send gets through.
+            new ManageShareMemory().sentEventActionToOtoCopy(c.id, "UnPlugged", 0);
+            Assert.True(ui.unplugged.WaitOne(10000));
+            ui.received.Reset();
+            Thread send = new Thread(() => new ManageShareMemory().sentEventNumberFilesToOtoCopy(c.id, 5));
+            send.IsBackground = true;
+            send.Start();
+            Assert.True(ui.received.WaitOne(10000));
+            Assert.Equal(5, ui.last.NumberFilesToApply);
         }
     }
 }

@@ -42,25 +42,29 @@ namespace ObdeDex
 
             public void run_action()
             {
-                // If the daemon method throws, release is never reached and later actions for this
-                // id keep waiting.
                 lockData.wait();
-                Debug.WriteLine(this + " Run " + _action + " ,argument " + _argument);
-                if (_action == "new")
-                    _daemon.new_configuration(_argument);
-                else if (_action == "modify")
-                    _daemon.modify_configuration(_sharemem.id);
-                else if (_action == "delete")
-                    _daemon.delete_configuration(_sharemem.id);
-                else if (_action == "restart")
-                    _daemon.restart_configurations();
-                else if (_action == "start_applyhistory")
-                    _daemon.start_ApplyHistory(_sharemem.id);
-                else if (_action == "reinit_otocopy")
-                    _daemon.reinit_otocopy();
+                try
+                {
+                    Debug.WriteLine(this + " Run " + _action + " ,argument " + _argument);
+                    if (_action == "new")
+                        _daemon.new_configuration(_argument);
+                    else if (_action == "modify")
+                        _daemon.modify_configuration(_sharemem.id);
+                    else if (_action == "delete")
+                        _daemon.delete_configuration(_sharemem.id);
+                    else if (_action == "restart")
+                        _daemon.restart_configurations();
+                    else if (_action == "start_applyhistory")
+                        _daemon.start_ApplyHistory(_sharemem.id);
+                    else if (_action == "reinit_otocopy")
+                        _daemon.reinit_otocopy();
 
-                Debug.WriteLine(this + " End Run " + _action + " ,argument " + _argument + "\n");
-                lockData.release();
+                    Debug.WriteLine(this + " End Run " + _action + " ,argument " + _argument + "\n");
+                }
+                finally
+                {
+                    lockData.release();
+                }
 
             }
         }
@@ -195,6 +199,7 @@ namespace ObdeDex
             sharedMemory.Unlock();
             Debug.WriteLine(" SEND EVENT '" + data.action + "' to otocopy_share");
             sharedMemory.sentChange();
+            sharedMemory.Dispose();
         }
 
         public void sentEventActionToOtoCopy(string id_configuration, string action, int counter)
@@ -211,6 +216,7 @@ namespace ObdeDex
             sharedMemory.Unlock();
             Debug.WriteLine(">>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>> SEND EVENT '" + data.action + "' to otocopy_share <<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<");
             sharedMemory.sentChange();
+            sharedMemory.Dispose();
         }
         /// <summary>
         /// Callback : Otocopy shares data with daemon
@@ -242,6 +248,7 @@ namespace ObdeDex
             // The lock is released before the action runs, so new commands can be queued while a
             // long action is still in progress.
             sharedMemory.Unlock();
+            sharedMemory.Dispose();
             Debug.WriteLine(this + " Action to play " + action + " ,argument " + argument);
             // An empty queue or a missing block gives an empty action, and then no thread is
             // started.
@@ -263,7 +270,6 @@ namespace ObdeDex
         /// <param name="argument"></param>
         private void OnChangeConfiguration(ConfigurationV2 configuration, string action, string argument)
         {
-            // The daemon handle is disposed only on the success path.
             SharedMemory<ShareMemDaemon> daemon = new SharedMemory<ShareMemDaemon>(OtoCopyContext.getDirectoryShareMemory(), "d_" + configuration.id, 4096);
             SharedMemory<ShareMemDaemon> sharedMemory = new SharedMemory<ShareMemDaemon>(OtoCopyContext.getDirectoryShareMemory(), "d_" + configuration.id, 4096);
             Debug.WriteLine(this + " OnChangeConfiguration id:" + configuration.id + " " + action + " " + argument);
@@ -278,6 +284,7 @@ namespace ObdeDex
                     "Please, restart your current session");
                 sharedMemory.Unlock();
                 sharedMemory.Dispose();
+                daemon.Dispose();
             }
             else
             {
@@ -354,6 +361,7 @@ namespace ObdeDex
             sharedMemory.Unlock();
             Debug.WriteLine(" SEND EVENT '" + data.action + "' to otocopy_share");
             sharedMemory.sentChange();
+            sharedMemory.Dispose();
         }
 
         /// <summary>
@@ -364,46 +372,51 @@ namespace ObdeDex
             Debug.WriteLine(this + " OnChangeForOtoCopy ");
             SharedMemory<ShareMemOtocopy> sharedMemory = new SharedMemory<ShareMemOtocopy>(OtoCopyContext.getDirectoryShareMemory(), shareMemoryName, 4096);
             sharedMemory.Lock();
-            ShareMemOtocopy data = sharedMemory.Data;
-            if (data != null)
+            try
             {
-                if (data.action == "updateNbFilesWaiting")
+                ShareMemOtocopy data = sharedMemory.Data;
+                if (data != null)
                 {
-                    Debug.WriteLine(this + " updateNbFilesWaiting ");
-                    _manageUI.FromDaemonUpdateNbFilesWaiting(data.Clone());
+                    if (data.action == "updateNbFilesWaiting")
+                    {
+                        Debug.WriteLine(this + " updateNbFilesWaiting ");
+                        _manageUI.FromDaemonUpdateNbFilesWaiting(data.Clone());
+                    }
+                    else if (data.action == "Plugged")
+                    {
+                        Debug.WriteLine(this + " Plugged ");
+                        _manageUI.FromDaemonPlugged(data.Clone());
+                    }
+                    else if (data.action == "UnPlugged")
+                    {
+                        Debug.WriteLine(this + " UnPlugged ");
+                        _manageUI.FromDaemonUnPlugged(data.Clone());
+                    }
+                    else if (data.action == "stopConfiguration")
+                    {
+                        Debug.WriteLine(this + " stopConfiguration ");
+                        _manageUI.FromDaemonStopConfiguration(data.Clone());
+                    }
+                    else if (data.action == "startConfiguration")
+                    {
+                        Debug.WriteLine(this + " startConfiguration ");
+                        _manageUI.FromDaemonStartConfiguration(data.Clone());
+                    }
+                    else if (data.action == "configurationDeleted")
+                    {
+                        Debug.WriteLine(this + " configurationDeleted ");
+                    }
+                    else if (data.action == "reinit_otocopyDone")
+                    {
+                        Debug.WriteLine(this + " reinit_otocopyDone ");
+                        _manageUI.FromDaemonReinitOtoCopyDone();
+                    }
                 }
-                else if (data.action == "Plugged")
-                {
-                    Debug.WriteLine(this + " Plugged ");
-                    _manageUI.FromDaemonPlugged(data.Clone());
-                }
-                else if (data.action == "UnPlugged")
-                {
-                    Debug.WriteLine(this + " UnPlugged ");
-                    _manageUI.FromDaemonUnPlugged(data.Clone());
-                }
-                else if (data.action == "stopConfiguration")
-                {
-                    Debug.WriteLine(this + " stopConfiguration ");
-                    _manageUI.FromDaemonStopConfiguration(data.Clone());
-                }
-                else if (data.action == "startConfiguration")
-                {
-                    Debug.WriteLine(this + " startConfiguration ");
-                    _manageUI.FromDaemonStartConfiguration(data.Clone());
-                }
-                else if (data.action == "configurationDeleted")
-                {
-                    Debug.WriteLine(this + " configurationDeleted ");
-                }
-                else if (data.action == "reinit_otocopyDone")
-                {
-                    Debug.WriteLine(this + " reinit_otocopyDone ");
-                    _manageUI.FromDaemonReinitOtoCopyDone();
-                }
-
-                // Unlock happens only when data is non-null.
+            }
+            finally
+            {
                 sharedMemory.Unlock();
+                sharedMemory.Dispose();
             }
 
         }
