@@ -101,7 +101,7 @@ namespace ObdeDex
             if (eventWatcherPlug != null)
             {
                 eventWatcherPlug.Stop();
-                eventWatcherPlug.EventArrived -= new EventArrivedEventHandler(DeviceUnplugEvent);
+                eventWatcherPlug.EventArrived -= new EventArrivedEventHandler(DevicePlugEvent);
                 eventWatcherPlug.Dispose();
             }
             eventWatcherPlug = null;

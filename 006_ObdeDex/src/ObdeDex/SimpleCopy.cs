@@ -179,7 +179,7 @@ namespace ObdeDex
                 String dirTarget = Path.GetDirectoryName(destFile);
                 // The destination folder is created before copying. An existing destination file
                 // is overwritten.
-                Directory.CreateDirectory(dirTarget);
+                if (dirTarget != "") Directory.CreateDirectory(dirTarget);
                 File.Copy(sourceFile, destFile, true);
                 result = true;
             }
@@ -218,8 +218,16 @@ namespace ObdeDex
             {
                 var md5 = MD5.Create();
                 var stream = File.OpenRead(filename);
-                var hash = md5.ComputeHash(stream);
-                stream.Close();
+                byte[] hash;
+                try
+                {
+                    hash = md5.ComputeHash(stream);
+                }
+                finally
+                {
+                    stream.Close();
+                    md5.Dispose();
+                }
 
                 // Returns 32 lowercase hex characters, or an empty string if the file cannot be
                 // read.
@@ -260,7 +268,8 @@ namespace ObdeDex
         private COMPARE_STATUS SynchronizeFile(String sourceFile, String destFile, bool checkMD5, bool OwerwriteNewerFile, double maxDiffDate)
         {
             COMPARE_STATUS status = this.CompareFile(sourceFile, destFile, checkMD5, maxDiffDate);
-            // Clears the message from the comparison, so last_error reflects only the copy.
+            // Clears the message from the comparison; status.last_error keeps it, and a failed copy
+            // adds its own.
             resetLastError();
             bool localResult = false; 
             if ((status.status & (int)COMPARE_STATUS.STATUS.DESTINATION_NOT_EXIST) == (int)COMPARE_STATUS.STATUS.DESTINATION_NOT_EXIST)
@@ -297,7 +306,7 @@ namespace ObdeDex
             {
                 status.status_synchro = (int)COMPARE_STATUS.STATUS.SYNCHRONIZED;
             }
-            else status.last_error = this.getLastError();
+            else status.last_error += this.getLastError();
             return status;
         }
 
@@ -389,8 +398,9 @@ namespace ObdeDex
                 lastError = ERRORTYPE.EXCEPTION;
             }
 
-            // After an exception the status is still OK with no difference bits set. Callers
-            // should check getLastTypeError.
+            // After an exception the status is still OK with no difference bits set; the message
+            // is in last_error.
+            result.last_error = errorCopy;
             return result;
             
         }

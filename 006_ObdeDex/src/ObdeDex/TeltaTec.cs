@@ -27,7 +27,8 @@ namespace ObdeDex
         private Regex regex_drive = new Regex(@"^.+:");
         /// <summary>
         /// Collapses each run of backslashes after the first character into one when building the
-        /// marker filter path, so a network path keeps its leading "\\".
+        /// marker filter path and the mirror paths spared from deletion (a backup at a drive root
+        /// gives "E:\" + "\data"), so a network path keeps its leading "\\".
         /// </summary>
         private Regex regex_splash = new Regex(@"(?<!^)\\+");
 
@@ -124,7 +125,7 @@ namespace ObdeDex
             Hashtable src = new Hashtable();
             for (int i = 0; i < filesToDeal.Count; i++)
             {
-                string newfile = getNewFullPath(pathToCopy, filesToDeal[i]);
+                string newfile = regex_splash.Replace(getNewFullPath(pathToCopy, filesToDeal[i]), "\\");
                 // Hashtable.Add throws on a duplicate key, so two source files mapping to the same
                 // mirror path abort the run with an exception.
                 src.Add(newfile, true);
