@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -153,6 +154,7 @@ namespace Tests
             Assert.Null(OtoWatcher.getOtoWatcher(f.purged.id));
 
             ConfigurationV2 c = started(0);
+            Assert.True(waitUntil(() => new EventlogDB(c.id).selectCount("where type = " + (int)Messagetype.MESSAGE_ERROR_36) == 1, 10));
             // Moved in all at once: one watcher event per file, so a lost queue entry is a file not copied.
             string[] names = Enumerable.Range(0, 10).Select(n => n + ".txt").ToArray();
             string outside = TestEnv.NewDir("outside");
@@ -169,6 +171,26 @@ namespace Tests
             Assert.True(waitUntil(() => histories.selectCount("where action = 'done'") > 0 && histories.selectCount("where action = 'copy'") == 0));
             Assert.True(waitUntil(() => new StatisticDB(c.id).getStatistic().apply_history_to_copy == 0));
             Assert.True(waitUntil(() => f.hasReceived("updateNbFilesWaiting " + c.id)));
+
+            // A history database that cannot be opened is tried again once a second, and the queue is saved once it can.
+            string database = Path.Combine(OtoCopyContext.getDirectoryDataBase(), "history-v3-" + c.id + ".db");
+            File.Move(database, database + ".away");
+            Directory.CreateDirectory(database);
+            try
+            {
+                write(c.folder_to_save, "later.txt", "later");
+                EventlogDB events = new EventlogDB(c.id);
+                Assert.True(waitUntil(() => events.selectCount("where error like 'Erreur seulement%'") > 0));
+                int failed = events.selectCount("where error like 'Erreur seulement%'");
+                Thread.Sleep(3000);
+                Assert.InRange(events.selectCount("where error like 'Erreur seulement%'") - failed, 1, 5);
+            }
+            finally
+            {
+                Directory.Delete(database);
+                File.Move(database + ".away", database);
+            }
+            Assert.True(waitUntil(() => File.Exists(Path.Combine(c.folder_to_copy, "later.txt"))));
         }
 
         [Fact]
@@ -238,9 +260,31 @@ namespace Tests
             Assert.True(waitUntil(() => File.Exists(Path.Combine(c.folder_to_copy, "keep.txt"))));
             Assert.False(File.Exists(Path.Combine(c.folder_to_copy, "skip.doc")));
 
-            Assert.True(db.delConfiguration(c));
-            f.ui.OnDeleteConfiguration(c);
-            Assert.True(waitUntil(() => OtoWatcher.getOtoWatcher(c.id) == null));
+            // Another configuration's pass, slowed to a second a file, runs on while this one is deleted.
+            ConfigurationV2 busy = saveConfiguration(0);
+            List<History> rows = new List<History>();
+            for (int i = 0; i < 6; i++)
+            {
+                rows.Add(history(busy, "copy", DateTime.Now));
+                rows[i].filename = write(busy.folder_to_save, i + ".txt", "busy");
+            }
+            start(busy);
+            Assert.True(new HistoryDB(busy.id).add(rows));
+            ApplyHistory.simule = true;
+            try
+            {
+                f.ui.OnStartApplyHistory(busy.id);
+                Assert.True(waitUntil(() => ApplyHistory.get(busy.id).isStarted()));
+                Assert.True(db.delConfiguration(c));
+                f.ui.OnDeleteConfiguration(c);
+                Assert.True(waitUntil(() => OtoWatcher.getOtoWatcher(c.id) == null));
+                Assert.True(waitUntil(() => !ApplyHistory.get(busy.id).isStarted()));
+            }
+            finally
+            {
+                ApplyHistory.simule = false;
+            }
+            Assert.Equal(0, new HistoryDB(busy.id).selectCount("where action = 'copy'"));
             write(c.folder_to_save, "after.txt", "after");
             Thread.Sleep(3000);
             Assert.False(File.Exists(Path.Combine(c.folder_to_copy, "after.txt")));
@@ -280,8 +324,27 @@ namespace Tests
             ConfigurationV2 c = started(0);
             object systray = typeof(Daemon).GetField("systray", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f.daemon);
             System.Windows.Forms.MenuItem suspend = (System.Windows.Forms.MenuItem)systray.GetType().GetField("menuItem1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(systray);
-            ManualResetEvent applyPause = (ManualResetEvent)typeof(ApplyHistory).GetField("_pauseEvent", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            suspend.PerformClick();
+            ManualResetEvent applyPause = (ManualResetEvent)typeof(ApplyHistory).GetField("_pauseEvent", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ApplyHistory.get(c.id));
+            System.Windows.Forms.NotifyIcon icon = (System.Windows.Forms.NotifyIcon)systray.GetType().GetField("notifyIcon1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(systray);
+            MethodInfo click = typeof(System.Windows.Forms.NotifyIcon).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance);
+            // The copy tool is a script that leaves a file in the current folder: a right click only opens the menu, a left click starts it.
+            string tool = TestEnv.NewDir("tool"), launched = Path.Combine(tool, "launched");
+            File.WriteAllText(Path.Combine(tool, "MeldeRiaCopy.exe"), "#!/bin/sh\ntouch launched\n");
+            Process.Start("chmod", "+x " + Path.Combine(tool, "MeldeRiaCopy.exe")).WaitForExit();
+            Environment.CurrentDirectory = tool;
+            try
+            {
+                click.Invoke(icon, new object[] { new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Right, 1, 0, 0, 0) });
+                Thread.Sleep(1500);
+                Assert.False(File.Exists(launched));
+                suspend.PerformClick();
+                click.Invoke(icon, new object[] { new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 1, 0, 0, 0) });
+                Assert.True(waitUntil(() => File.Exists(launched), 5));
+            }
+            finally
+            {
+                Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            }
             Assert.True(waitUntil(() => !applyPause.WaitOne(0), 5));
             Assert.True(applyPause.WaitOne(15000));
 
@@ -294,8 +357,14 @@ namespace Tests
             Assert.Equal(2, new EventlogDB(c.id).selectCount("where error = 'cannot copy " + c.id + "'"));
             lock (f.notices)
                 Assert.Single(f.notices, n => n.EndsWith("cannot copy " + c.id));
-            System.Windows.Forms.NotifyIcon icon = (System.Windows.Forms.NotifyIcon)systray.GetType().GetField("notifyIcon1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(systray);
             Assert.True(waitUntil(() => icon.BalloonTipText == "cannot copy " + c.id, 5));
+
+            // A watcher error other than an overflow is logged and shown, and the watcher no longer counts as started.
+            OtoWatcher watcher = OtoWatcher.getOtoWatcher(c.id);
+            typeof(FileSystemWatcher).GetMethod("OnError", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(watcher, new object[] { new ErrorEventArgs(new IOException("folder gone " + c.id)) });
+            Assert.Equal(1, new EventlogDB(c.id).selectCount("where error = 'folder gone " + c.id + "'"));
+            Assert.True(waitUntil(() => icon.BalloonTipText == "folder gone " + c.id, 5));
+            Assert.False(watcher.isStarted);
         }
     }
 }

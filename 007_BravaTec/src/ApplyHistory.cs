@@ -34,11 +34,11 @@ namespace BravaTec
         private Regex regex_drive = new Regex("^.+:");
         private Regex regex_splash = new Regex(@"(?<!^)\\+");
         /// <summary>
-        /// Both events are static and therefore shared by every instance. Pausing, resuming or
-        /// stopping one configuration affects all of them.
+        /// Both events belong to this instance. Pausing, resuming or stopping one configuration
+        /// leaves the others running.
         /// </summary>
-        private static ManualResetEvent _shutdownEvent = new ManualResetEvent(false);
-        private static ManualResetEvent _pauseEvent = new ManualResetEvent(true);
+        private ManualResetEvent _shutdownEvent = new ManualResetEvent(false);
+        private ManualResetEvent _pauseEvent = new ManualResetEvent(true);
         private System.Threading.Thread _thread;
         private System.Timers.Timer timer;
         private Boolean _isStarted = false;
@@ -62,11 +62,14 @@ namespace BravaTec
             ncall++;
             this.call = ncall;
             // A newer instance replaces the registry entry for the same id.
-            if (applyHistory.ContainsKey(_configuration.id))
+            lock (applyHistory)
             {
-                applyHistory.Remove(_configuration.id);
+                if (applyHistory.ContainsKey(_configuration.id))
+                {
+                    applyHistory.Remove(_configuration.id);
+                }
+                applyHistory.Add(configuration.id, this);
             }
-            applyHistory.Add(configuration.id, this);
         }
 
         protected virtual void OnConnected(Boolean e)

@@ -312,10 +312,10 @@ namespace BravaTec
 
             Debug.WriteLine("Start Watcher:" + configuration.name);
             OtoWatcher otowatcher_new = new OtoWatcher(configuration);
-            otowatcher_new.startConfiguration();
-            // The handler is attached after startConfiguration, so the start notice raised inside
-            // it reaches no handler.
+            // The handler is attached before startConfiguration, so the start notice raised inside
+            // it is logged and shown.
             otowatcher_new.InfoHandler += displayInfoWatcher;
+            otowatcher_new.startConfiguration();
             watchers.Add(id, otowatcher_new);
 
         }

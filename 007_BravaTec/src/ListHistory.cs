@@ -29,7 +29,7 @@ namespace BravaTec
 
         public ListHistory(ConfigurationV2 configuration)
         {
-            lock (this)
+            lock (listHistory)
             {
                 ncall++;
                 this.call = ncall;
@@ -94,7 +94,7 @@ namespace BravaTec
                     this.save = new SaveHistory(this._configuration);
             }
 
-            // While the worker runs, its shared pause event is reset around the append so the save
+            // While the worker runs, its pause event is reset around the append so the save
             // loop waits instead of reading the list mid-change.
             if (this.save.isStarted)
             {

@@ -162,7 +162,8 @@ namespace BravaTec
 
         private void Window_Closed(object sender, EventArgs e)
         {
-            daemon.DisposeDaemon();
+            if (daemon != null)
+                daemon.DisposeDaemon();
         }
 
         private void addListHistory(object sender, RoutedEventArgs e)

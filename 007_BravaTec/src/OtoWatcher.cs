@@ -193,8 +193,8 @@ namespace BravaTec
         private void OnError(object sender, ErrorEventArgs e)
         {
             Debug.WriteLine("The FileSystemWatcher has detected an error (" + isWaiting + ")");
-            // Only buffer overflows are handled here. Any other watcher error is only written to
-            // the debug output.
+            // Buffer overflows are reported at most once per window. Any other watcher error ends
+            // the watching: it is reported and the watcher no longer counts as started.
             if (e.GetException().GetType() == typeof(InternalBufferOverflowException))
             {
                 lock (this)
@@ -222,6 +222,15 @@ namespace BravaTec
                     }
                 }
 
+            }
+            else
+            {
+                InfoWatcher info = new InfoWatcher();
+                info.type = ObdeDex.Messagetype.MESSAGE_ERROR_36;
+                info.file = this._configuration.folder_to_save;
+                info.message = e.GetException().Message;
+                OnInfoHandler(info);
+                this.isStarted = false;
             }
 
         }
@@ -356,9 +365,7 @@ namespace BravaTec
                 m_watcher.EnableRaisingEvents = false;
                 m_watcher.Changed -= new FileSystemEventHandler(OnChanged);
                 m_watcher.Created -= new FileSystemEventHandler(OnChanged);
-                // Deleted was attached with OnDeleted, so removing an OnChanged delegate here does
-                // not detach it.
-                m_watcher.Deleted -= new FileSystemEventHandler(OnChanged);
+                m_watcher.Deleted -= new FileSystemEventHandler(OnDeleted);
                 m_watcher.Renamed -= new RenamedEventHandler(OnRenamed);
                 // ApplyHistory is only stopped when a SaveHistory exists for the id.
                 if (SaveHistory.exist(m_watcher._configuration.id) )

@@ -20,10 +20,10 @@ namespace BravaTec
     {
         private static Hashtable saveHistory = new Hashtable();
         /// <summary>
-        /// Static, so pausing or resuming any instance affects the workers of every configuration.
+        /// Per instance, so pausing or resuming one configuration leaves the others' workers alone.
         /// It starts signalled, meaning not paused.
         /// </summary>
-        private static ManualResetEvent _pauseEvent = new System.Threading.ManualResetEvent(true);
+        private ManualResetEvent _pauseEvent = new System.Threading.ManualResetEvent(true);
         public bool saveHistoryIsDone = false;
         private bool shutdownRequired = false;
         private Thread _thread;
@@ -44,12 +44,15 @@ namespace BravaTec
             ncall++;
             this.call = ncall;
 
-            if (saveHistory.ContainsKey(this._configuration.id))
+            lock (saveHistory)
             {
-                saveHistory.Remove(this._configuration.id);
-            }
+                if (saveHistory.ContainsKey(this._configuration.id))
+                {
+                    saveHistory.Remove(this._configuration.id);
+                }
 
-            saveHistory.Add(this._configuration.id, this);
+                saveHistory.Add(this._configuration.id, this);
+            }
         }
 
         public static bool exist(string id)
@@ -315,6 +318,9 @@ namespace BravaTec
                     StatisticDB statisticDB = new StatisticDB(this._configuration.id);
                     statisticDB.updateErrorDate(this._configuration.id,DateTime.Now);
                     OnInfoWatcher(info);
+                    // Waits before the next try, so a database that keeps failing is not retried
+                    // in a tight loop.
+                    Thread.Sleep(1000);
                 }
                 if (save_done)
                     this.applyHistory.Start();

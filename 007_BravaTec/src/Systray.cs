@@ -93,9 +93,12 @@ namespace BravaTec
 		private void notifyIcon1_MouseClick(Object Sender, EventArgs e)
         {          
             Debug.WriteLine("CLICK LEFT");
-            // Any click on the icon, including the right click that opens the menu, arms a 500 ms
-            // one-shot timer instead of acting at once. If the suspend item is chosen within that
-            // delay, OnLeftClick sees rightClick set and skips starting the copy tool.
+            // Only a left click arms a 500 ms one-shot timer instead of acting at once; the right
+            // click only opens the menu. If the suspend item is chosen within that delay,
+            // OnLeftClick sees rightClick set and skips starting the copy tool.
+            if (((MouseEventArgs)e).Button != MouseButtons.Left)
+                return;
+            rightClick = false;
             System.Timers.Timer myTimer = new System.Timers.Timer();
             myTimer.Elapsed += new System.Timers.ElapsedEventHandler(OnLeftClick);
             myTimer.Interval = 500;
