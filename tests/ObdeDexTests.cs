@@ -119,6 +119,89 @@ namespace Tests
             Assert.Equal(saved, statistics.getStatistic().saved_date);
             Assert.True(statistics.deleteStatistics(""));
             Assert.Null(statistics.getStatistic());
+
+            EvreZaRename.MAHistoRenameDB renames = new EvreZaRename.MAHistoRenameDB(id);
+            Assert.True(renames.add(new EvreZaRename.MAHistoRename(@"c:\src\a.txt", @"c:\src\a_v1.txt", DateTime.Now)));
+            Assert.True(renames.add(new EvreZaRename.MAHistoRename(@"c:\src\b.txt", @"c:\src\b_v1.txt", DateTime.Now)));
+            Assert.True(renames.add(new List<EvreZaRename.MAHistoRename> { new EvreZaRename.MAHistoRename(@"c:\src\c.txt", @"c:\src\c_v1.txt", DateTime.Now) }));
+            Assert.Equal(3, new HashSet<int>(renames.getHistoriesRename("").ConvertAll(r => r.id)).Count);
+        }
+
+        static History history(string id, string name)
+        {
+            History h = new History();
+            h.date = DateTime.Now;
+            h.filename = @"c:\src\" + name;
+            h.id_configuration = id;
+            h.action = "copy";
+            return h;
+        }
+
+        static Eventlog eventlog(string id)
+        {
+            Eventlog e = new Eventlog();
+            e.date = DateTime.Now;
+            e.error = "copy failed";
+            e.id_configuration = id;
+            e.type = 4;
+            return e;
+        }
+
+        static void openStores()
+        {
+            string id = (string)AppDomain.CurrentDomain.GetData("id");
+            new HistoryDB(id);
+            new EventlogDB(id);
+        }
+
+        static void addOneRowEach()
+        {
+            string id = (string)AppDomain.CurrentDomain.GetData("id");
+            new HistoryDB(id).add(history(id, "c.txt"));
+            new EventlogDB(id).add(eventlog(id));
+        }
+
+        [Fact]
+        public void AStoreOpenedByASecondProcessKeepsTheIdsDrawnButNotYetStored()
+        {
+            // A second application domain has its own static fields but shares the named mutexes
+            // and shared memory of this one, as a second process does on Windows.
+            string id = "t" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            HistoryDB histories = new HistoryDB(id);
+            EventlogDB eventlogs = new EventlogDB(id);
+            AppDomain other = AppDomain.CreateDomain("other", null, AppDomain.CurrentDomain.SetupInformation);
+            other.SetData("id", id);
+            HashSet<string> retrying = new HashSet<string>();
+            SyvoZa.SyvoZaExecute.SqliteEventHandler onRetry = (sender, message) => { if (message.Contains("TRY AGAIN (do)")) lock (retrying) retrying.Add(message.Split(' ')[1]); };
+            SyvoZa.SyvoZaExecute.Crash += onRetry;
+            // A writer holding each file makes this process's inserts wait after their ids are drawn.
+            List<Finisar.SQLite.SQLiteConnection> writers = new List<Finisar.SQLite.SQLiteConnection>();
+            foreach (string file in new[] { histories.databaseFile, eventlogs.databaseFile })
+            {
+                Finisar.SQLite.SQLiteConnection writer = new Finisar.SQLite.SQLiteConnection("Data Source=" + file + ";Version=3");
+                writer.Open();
+                new Finisar.SQLite.SQLiteCommand("BEGIN IMMEDIATE", writer).ExecuteNonQuery();
+                writers.Add(writer);
+            }
+            bool historiesStored = false, eventlogsStored = false;
+            Thread addHistories = new Thread(() => historiesStored = histories.add(new List<History> { history(id, "a.txt"), history(id, "b.txt") }));
+            Thread addEventlogs = new Thread(() => eventlogsStored = eventlogs.add(new List<Eventlog> { eventlog(id), eventlog(id) }));
+            addHistories.Start();
+            addEventlogs.Start();
+            DateTime end = DateTime.Now.AddSeconds(10);
+            while (retrying.Count < 2 && DateTime.Now < end)
+                Thread.Sleep(20);
+            other.DoCallBack(openStores);
+            writers.ForEach(w => w.Close());
+            addHistories.Join();
+            addEventlogs.Join();
+            SyvoZa.SyvoZaExecute.Crash -= onRetry;
+            other.DoCallBack(addOneRowEach);
+            AppDomain.Unload(other);
+
+            Assert.True(historiesStored && eventlogsStored);
+            Assert.Equal(3, new HashSet<int>(histories.getHistories("").ConvertAll(h => h.id)).Count);
+            Assert.Equal(3, new HashSet<int>(eventlogs.getEventlogs("").ConvertAll(e => e.id)).Count);
         }
 
         class DaemonSide : IManageUIShareMemoryDaemon

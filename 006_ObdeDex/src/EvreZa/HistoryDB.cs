@@ -41,8 +41,9 @@ namespace EvreZa
             if (! isCreated())
                 this.buildDB(); 
 
-            // The counter is seeded only once per process. Later instances reuse the value that is
-            // already in shared memory and do not read the table again.
+            // The counter is seeded only by the process that creates it. Later instances, and
+            // other processes, reuse the value that is already in shared memory: it may be past
+            // the table, with ids drawn but not yet stored.
             if (!databases.Contains(this.shareMemId))
             {
                 Debug.WriteLine("CREATE SHARE "+this.shareMemId);
@@ -51,9 +52,12 @@ namespace EvreZa
                 // counter is published, so new ids continue after the stored ones.
                 this.getLastID();
                 databases[this.shareMemId] = index;
-                IndexDB indexDB = new IndexDB ();
-                indexDB.value = this.lastId; 
-                index.Data    = indexDB;
+                if (index.isNew())
+                {
+                    IndexDB indexDB = new IndexDB ();
+                    indexDB.value = this.lastId; 
+                    index.Data    = indexDB;
+                }
             }            
         }
 
@@ -411,7 +415,8 @@ namespace EvreZa
             {
 
                 sqliteDB.connect(databaseFile);
-                sqliteDB.execute("VACUUM");
+                // VACUUM changes no row, so success is a count of 0.
+                result = sqliteDB.execute("VACUUM", 0);
                 sqliteDB.close();
             }
             catch (Exception e)
@@ -425,7 +430,6 @@ namespace EvreZa
                 sqliteDB.close();
             }
 
-            // Always returns false, because the VACUUM result is never stored.
             return result;
         }
 

@@ -36,9 +36,14 @@ namespace EvreZaRename
                 SharedMemory<IndexDB> sharedMemory = new SharedMemory<IndexDB>(shareMemId);
                 getLastID();
                 databases[shareMemId] = sharedMemory;
-                IndexDB val = new IndexDB();
-                val.value = lastId;
-                sharedMemory.Data = val;
+                // Seul le processus qui crée le compteur l'initialise : un autre processus peut
+                // avoir tiré des ID qui ne sont pas encore enregistrés
+                if (sharedMemory.isNew())
+                {
+                    IndexDB val = new IndexDB();
+                    val.value = lastId;
+                    sharedMemory.Data = val;
+                }
 
 
 
@@ -222,7 +227,7 @@ namespace EvreZaRename
             bool result = false;
             try
             {
-                if (lastId == -1) setLastID();
+                setLastID();
                 String d = String.Format("{0:s}", history.date).Replace('T', ' ');
                 sqliteDB.connect(databaseFile);
                 String requete = "insert into historyRename (id,date,source_filename,final_filename) Values (" +

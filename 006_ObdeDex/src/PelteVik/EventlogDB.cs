@@ -47,12 +47,17 @@ namespace PelteVik
                 ElraRel.SharedMemory<ObdeDex.IndexDB> sharedMemoryIndexDB = new ElraRel.SharedMemory<ObdeDex.IndexDB>(shareMemId);
 
                 // Reads the table maximum into lastId before it is published, so the shared
-                // counter starts past any stored id.
+                // counter starts past any stored id. Only the process that creates the counter
+                // publishes it: one that another process holds may be past the table, with ids
+                // drawn but not yet inserted.
                 getLastID();
                 databases[shareMemId] = sharedMemoryIndexDB;
-                ObdeDex.IndexDB nb = new ObdeDex.IndexDB();
-                nb.value = lastId;
-                sharedMemoryIndexDB.Data = nb;
+                if (sharedMemoryIndexDB.isNew())
+                {
+                    ObdeDex.IndexDB nb = new ObdeDex.IndexDB();
+                    nb.value = lastId;
+                    sharedMemoryIndexDB.Data = nb;
+                }
 
 
             }
@@ -228,7 +233,7 @@ namespace PelteVik
             {
                 // Checked first, so an empty list never touches the shared counter.
                 if (listEventlog.Count == 0) return true;
-
+                returned = true;
 
                 int nb = 0;
                 String query = "";
@@ -270,9 +275,8 @@ namespace PelteVik
                         MADebug.WriteLine(debug, query);
 
                         sqliteDB.connect(this.databaseFile);
-                        // Only the last batch's result is returned, so an earlier failed batch can
-                        // still end in true.
-                        returned = sqliteDB.insert(query, nb);
+                        // Every batch is sent; true only when all of them were stored.
+                        returned = sqliteDB.insert(query, nb) && returned;
                         sqliteDB.close();
                         nb = 0;
 
@@ -285,12 +289,13 @@ namespace PelteVik
                     query += "COMMIT;\n";
                     MADebug.WriteLine(debug, query);
                     sqliteDB.connect(this.databaseFile);
-                    returned = sqliteDB.insert(query, nb);
+                    returned = sqliteDB.insert(query, nb) && returned;
                     sqliteDB.close();
                 }
             }
             catch (Exception e)
             {
+                returned = false;
                 error += e.Message;
                 System.Diagnostics.Debug.WriteLine(this.ToString() + ":" + e.Message);
             }

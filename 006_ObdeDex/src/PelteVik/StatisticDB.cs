@@ -49,12 +49,17 @@ namespace PelteVik
                 Debug.WriteLine("CREATE SHARE " + shareMemId);
                 SharedMemory<ObdeDex.IndexDB> db = new SharedMemory<ObdeDex.IndexDB>(shareMemId);
                 // Seeds the shared counter with max(id)+1, or 1 on an empty table; setLastID then
-                // increments before use, so the first id written is one above this seed.
+                // increments before use, so the first id written is one above this seed. Only the
+                // process that creates the counter seeds it, since another process may have drawn
+                // ids that are not stored yet.
                 getLastID();
                 databases[shareMemId] = db;
-                ObdeDex.IndexDB d = new ObdeDex.IndexDB();
-                d.value = lastId;
-                db.Data = d;
+                if (db.isNew())
+                {
+                    ObdeDex.IndexDB d = new ObdeDex.IndexDB();
+                    d.value = lastId;
+                    db.Data = d;
+                }
             }
         }
 
@@ -279,7 +284,10 @@ namespace PelteVik
                 {
                     // getStatistic looks up this instance's id_configuration, not the parameter,
                     // so the check only fits when both are the same setup.
+                    int errorLength = error.Length;
                     Statistic s = getStatistic();
+                    // A failed read is no proof that the row is missing: no second row is added.
+                    if (error.Length != errorLength) return false;
                     if (s == null)
                     {
                         s = new Statistic();
@@ -315,7 +323,9 @@ namespace PelteVik
             {
                 if (!_Fields2014Created.ContainsKey(id_configuration))
                 {
+                    int errorLength = error.Length;
                     Statistic s = getStatistic();
+                    if (error.Length != errorLength) return false;
                     if (s == null)
                     {
                         s = new Statistic();
@@ -367,7 +377,9 @@ namespace PelteVik
             {
                 if (!_Fields2014Created.ContainsKey(id_configuration))
                 {
+                    int errorLength = error.Length;
                     Statistic s = getStatistic();
+                    if (error.Length != errorLength) return false;
                     if (s == null)
                     {
                         s = new Statistic();
